@@ -1,0 +1,40 @@
+using UnityEngine;
+
+public class BlurControl : MonoBehaviour
+{
+    float value;
+    void Start()
+    {
+        value = 0.0f;
+        // The plane starts unblurred.
+        transform.GetComponent<Renderer>().material.SetFloat("_blurSizeXY", value);
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (Input.GetButton("Up"))
+        {
+            // Holding Up raises the blur by 1 per second, capped at 20.
+            value += Time.deltaTime;
+            if (value > 20.0f)
+                value = 20.0f;
+
+            transform.GetComponent<Renderer>().material.SetFloat("_blurSizeXY", value);
+        }
+        else if (Input.GetButton("Down"))
+        {
+            value = (value - Time.deltaTime) % 20.0f;
+            // The blur never drops below 0.
+            if (value < 0.0f)
+                value = 0.0f;
+
+            transform.GetComponent<Renderer>().material.SetFloat("_blurSizeXY", value);
+        }
+    }
+
+    void OnGUI()
+    {
+        GUI.TextArea(new Rect(10, 10, 200, 50), "Press the 'Up' and 'Down' arrows \nto interact with the blur plane\nCurrent value: " + value);
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Image formats for export.
+/// </summary>
+public enum IMGFormat
+{
+	Tga,
+	Jpg,
+}
