@@ -5,6 +5,8 @@ using UnityEngine;
 using UnityEngine.Cloud.Analytics;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Every test builds the example's scene on the static engine stand-in, so they run one at a time in this class.
 public class GameTests
 {
@@ -277,11 +279,16 @@ public class GameTests
     [Fact]
     public void fourEndsAreWonFlatAndNotByTwo()
     {
-        Host h = custom("1 2 2 1 1\n1 1 1 3 3\n1 1 1 3 3\n");
-        play(h, "down", "right");
-        Assert.Equal("3,1 3,2", under(h));
+        string level = "1 2 2 1 1 1\n1 1 1 1 3 3\n1 1 1 1 3 3\n";
+        Host h = custom(level);
+        play(h, "right", "down");
+        Assert.Equal("3,1 4,1 3,2 4,2", under(h));
         Assert.False(h.blox.completed);
-        play(h, "left", "up", "right", "down");
+        play(h, "right");
+        Assert.Equal("5,1 5,2", under(h));
+        Assert.False(h.blox.completed);
+        h = custom(level);
+        play(h, "down", "right", "right");
         Assert.True(h.blox.completed);
     }
 
