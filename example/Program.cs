@@ -190,7 +190,8 @@ public class Host
     {
         GameObject panel = new[] { menu.pausedPanel, menu.stageCompletedPanel, menu.quickHelpPanel }.FirstOrDefault(p => p.activeSelf);
         string text = GUI.screenText ?? "";
-        return "block " + (blox.gameObject.activeSelf ? string.Join(" ", cells().Select(p => "(" + p.x + "," + p.y + ")")) : "hidden")
+        string under = string.Join(" ", cells().Select(p => "(" + p.x + "," + p.y + ")"));
+        return "block " + (!blox.gameObject.activeSelf ? "hidden" : under == "" ? "lifted" : under)
             + " | paused " + (stage.paused ? "yes" : "no") + " | quick help " + (stage.quickHelpActive ? "open" : "closed")
             + " | panel " + (panel == null ? "none" : panel.name) + " | completed " + (blox.completed ? "yes" : "no")
             + " | " + text.Substring(text.LastIndexOf('\n') + 1);

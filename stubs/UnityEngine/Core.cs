@@ -15,7 +15,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            GameObject g = (obj as GameObject) ?? ((Component)obj).gameObject;
+            // The game destroys only whole objects, with their children.
+            GameObject g = (GameObject)obj;
             g.SetActive(false);
             g.transform.parent = null;
             foreach (GameObject o in g.tree())
