@@ -283,7 +283,7 @@ public class Stage : MonoBehaviour {
             cube.transform.parent = gameObject.transform;
         }
 
-        if (t == 11)
+        if (t == 11 && cube.GetComponent<Mover>() == null)
             cube.AddComponent<Mover>();
 
         // Ground tiles are tracked only in grounds, so cubes never holds type 1 and calls like
