@@ -387,12 +387,12 @@ public class Blox : MonoBehaviour
                         IntVector2 pos = new IntVector2(Mathf.Round(child.position.x / 1.05f), Mathf.Round(-child.position.z / 1.05f));
                         int grid = stage.map.getGrid(pos);
                         bool moverAt = stage.moverAt(pos);
-                        if (grid == 0 && moverAt == false)
+                        if (grid == BloxType.Empty && moverAt == false)
                         {
                             blocked = true;
                             break;
                         }
-                        else if (grid == 4)
+                        else if (grid == BloxType.GlassPad)
                         {
                             if (!stage.isPadActive(pos))
                             {
@@ -404,7 +404,7 @@ public class Blox : MonoBehaviour
                                 glass.Add(pos);
                             }
                         }
-                        else if (grid == 6)
+                        else if (grid == BloxType.BridgePad)
                         {
                             if (!stage.isPadActive(pos))
                             {
@@ -412,7 +412,7 @@ public class Blox : MonoBehaviour
                                 break;
                             }
                         }
-                        else if (grid == 11)
+                        else if (grid == BloxType.MoverPad)
                         {
                             if (moverAt == false)
                             {
@@ -448,7 +448,7 @@ public class Blox : MonoBehaviour
                             {
                                 IntVector2 pos = new IntVector2(Mathf.Round(child.position.x / 1.05f), Mathf.Round(-child.position.z / 1.05f));
                                 int grid = stage.map.getGrid(pos);
-                                if (grid == 5)
+                                if (grid == BloxType.BridgeButton)
                                 {
                                     if (stage.map.connections.ContainsKey(pos))
                                     {
@@ -466,7 +466,7 @@ public class Blox : MonoBehaviour
                                         }
                                     }
                                 }
-                                else if (grid == 7)
+                                else if (grid == BloxType.TeleportButton)
                                 {
                                     if (stage.map.connections.ContainsKey(pos))
                                     {
@@ -476,7 +476,7 @@ public class Blox : MonoBehaviour
                                         break;
                                     }
                                 }
-                                else if (grid == 10)
+                                else if (grid == BloxType.MoverButton)
                                 {
                                     stage.brain.playXFX(stage.brain.xfxMovers);
                                     // Every tile linked to this switch is told to move if it holds

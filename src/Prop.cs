@@ -11,7 +11,7 @@ public static class BloxState
 }
 
 /// <summary>
-/// Tile type codes stored in the map grid; addBlox compares against these same literal numbers.
+/// Tile type codes stored in the map grid.
 /// </summary>
 public static class BloxType
 {

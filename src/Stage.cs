@@ -219,7 +219,7 @@ public class Stage : MonoBehaviour {
         }
         foreach (KeyValuePair<IntVector2, IntVector2> m in map.movers) {
             Mover mover = cubes[m.Key].GetComponent<Mover>();
-            // Only mover pads (type 11) carry a Mover, so other tiles listed in movers are
+            // Only mover pads carry a Mover, so other tiles listed in movers are
             // skipped.
             if(mover != null)
                 mover.setMove(m.Key, m.Value);
@@ -249,25 +249,25 @@ public class Stage : MonoBehaviour {
         // Any type code not listed below falls back to a ground pad at height -0.5.
         GameObject blox = brain.GroundPad;
         float height = -0.5f;
-        if (t == 2) {
+        if (t == BloxType.StartPad) {
             blox = brain.StartPad;
-        } else if (t == 3) {
+        } else if (t == BloxType.EndPad) {
             blox = brain.EndPad;
-        } else if (t == 4) {
+        } else if (t == BloxType.GlassPad) {
             blox = brain.GlassPad;
             height = -0.25f;
-        } else if (t == 5) {
+        } else if (t == BloxType.BridgeButton) {
             blox = brain.BridgeButton;
-        } else if (t == 6) {
+        } else if (t == BloxType.BridgePad) {
             blox = brain.BridgePad;
             height = -0.25f;
-        } else if (t == 10) {
+        } else if (t == BloxType.MoverButton) {
             blox = brain.MoverButton;
-        } else if (t == 11) {
+        } else if (t == BloxType.MoverPad) {
             blox = brain.MoverPad;
-        } else if (t == 7) {
+        } else if (t == BloxType.TeleportButton) {
             blox = brain.TeleportButton;
-        } else if (t == 8) {
+        } else if (t == BloxType.TeleportPad) {
             blox = brain.TeleportPad;
         }
 
@@ -277,18 +277,18 @@ public class Stage : MonoBehaviour {
         cube.transform.position = new Vector3(xy.x * 1.05f, height, -xy.y * 1.05f);
         // Ground tiles go under the ground object so they can be merged; every other tile hangs
         // off the stage.
-        if (t == 1) {
+        if (t == BloxType.GroundPad) {
             cube.transform.parent = ground.transform;
         } else {
             cube.transform.parent = gameObject.transform;
         }
 
-        if (t == 11 && cube.GetComponent<Mover>() == null)
+        if (t == BloxType.MoverPad && cube.GetComponent<Mover>() == null)
             cube.AddComponent<Mover>();
 
-        // Ground tiles are tracked only in grounds, so cubes never holds type 1 and calls like
+        // Ground tiles are tracked only in grounds, so cubes never holds ground pads and calls like
         // cubes[xy] on ground cells would throw.
-        if (t == 1)
+        if (t == BloxType.GroundPad)
             grounds.Add(cube);
         else
             cubes.Add(xy, cube);
