@@ -224,23 +224,23 @@ public class Blox : MonoBehaviour
                     // downward past the renderer bounds.
                     rotationPoint = new Vector3(bounds.center.x, bounds.min.y - 0.025f, bounds.max.z + 0.025f);
 
-                    if (characterState == 0)
+                    if (characterState == BloxState.Horizontal)
                     {
-                        characterState = 2;
+                        characterState = BloxState.Flat;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = -12f;
                     }
-                    else if (characterState == 1)
+                    else if (characterState == BloxState.Vertical)
                     {
-                        characterState = 1;
+                        characterState = BloxState.Vertical;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
                         megaBendWarp.dir = 0f;
                         bendAngle = 12f;
                     }
-                    else if (characterState == 2)
+                    else if (characterState == BloxState.Flat)
                     {
-                        characterState = 0;
+                        characterState = BloxState.Horizontal;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(-90f, 0f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = -12f;
@@ -250,23 +250,23 @@ public class Blox : MonoBehaviour
                 {
                     rotationPoint = new Vector3(bounds.center.x, bounds.min.y - 0.025f, bounds.min.z - 0.025f);
 
-                    if (characterState == 0)
+                    if (characterState == BloxState.Horizontal)
                     {
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
-                        characterState = 2;
+                        characterState = BloxState.Flat;
                         megaBendWarp.dir = 90f;
                         bendAngle = 12f;
                     }
-                    else if (characterState == 1)
+                    else if (characterState == BloxState.Vertical)
                     {
-                        characterState = 1;
+                        characterState = BloxState.Vertical;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
                         megaBendWarp.dir = 0f;
                         bendAngle = -12f;
                     }
-                    else if (characterState == 2)
+                    else if (characterState == BloxState.Flat)
                     {
-                        characterState = 0;
+                        characterState = BloxState.Horizontal;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(90f, 0f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = 12f;
@@ -276,23 +276,23 @@ public class Blox : MonoBehaviour
                 {
                     rotationPoint = new Vector3(bounds.max.x + 0.025f, bounds.min.y - 0.025f, bounds.center.z);
 
-                    if (characterState == 0)
+                    if (characterState == BloxState.Horizontal)
                     {
-                        characterState = 0;
+                        characterState = BloxState.Horizontal;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
                         megaBendWarp.dir = 0f;
                         bendAngle = 12f;
                     }
-                    else if (characterState == 1)
+                    else if (characterState == BloxState.Vertical)
                     {
-                        characterState = 2;
+                        characterState = BloxState.Flat;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = 12f;
                     }
-                    else if (characterState == 2)
+                    else if (characterState == BloxState.Flat)
                     {
-                        characterState = 1;
+                        characterState = BloxState.Vertical;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(90f, -90f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = 12f;
@@ -302,23 +302,23 @@ public class Blox : MonoBehaviour
                 {
                     rotationPoint = new Vector3(bounds.min.x - 0.025f, bounds.min.y - 0.025f, bounds.center.z);
 
-                    if (characterState == 0)
+                    if (characterState == BloxState.Horizontal)
                     {
-                        characterState = 0;
+                        characterState = BloxState.Horizontal;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
                         megaBendWarp.dir = 0f;
                         bendAngle = -12f;
                     }
-                    else if (characterState == 1)
+                    else if (characterState == BloxState.Vertical)
                     {
-                        characterState = 2;
+                        characterState = BloxState.Flat;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = -12f;
                     }
-                    else if (characterState == 2)
+                    else if (characterState == BloxState.Flat)
                     {
-                        characterState = 1;
+                        characterState = BloxState.Vertical;
                         bloxTransform.localRotation = Quaternion.Euler(new Vector3(90f, 90f, 0f));
                         megaBendWarp.dir = 90f;
                         bendAngle = 12f;
@@ -436,7 +436,7 @@ public class Blox : MonoBehaviour
                     // The level is won only when every end tile is covered. A flat block must
                     // cover exactly four ends on a four-end map, and a lying or upright block
                     // exactly two on a two-end map.
-                    if ((characterState == 2 && ends == 4 && stage.map.getEnds().Count == 4) || (characterState != 2 && ends == 2 && stage.map.getEnds().Count == 2))
+                    if ((characterState == BloxState.Flat && ends == 4 && stage.map.getEnds().Count == 4) || (characterState != BloxState.Flat && ends == 2 && stage.map.getEnds().Count == 2))
                     {
                         finishBlox();
                     }
@@ -542,7 +542,7 @@ public class Blox : MonoBehaviour
 
         if (p.Count == 4)
         {
-            characterState = 2;
+            characterState = BloxState.Flat;
             transform.localRotation = Quaternion.Euler(new Vector3(90f, 0f, 0f));
             // A flat block sits lower (0.5) than a standing or lying one (1.025).
             transform.localPosition = new Vector3(avgX * 1.05f, 0.5f, -avgY * 1.05f);
@@ -551,12 +551,12 @@ public class Blox : MonoBehaviour
         {
             if (minY == maxY)
             {
-                characterState = 0;
+                characterState = BloxState.Horizontal;
                 transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
             }
             else
             {
-                characterState = 1;
+                characterState = BloxState.Vertical;
                 transform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
             }
             transform.localPosition = new Vector3(avgX * 1.05f, 1.025f, -avgY * 1.05f);
