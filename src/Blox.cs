@@ -94,7 +94,7 @@ public class Blox : MonoBehaviour
     {
         touch = false;
         slide = Slide.None;
-        this.joystick.SetActive(false);
+        joystick.SetActive(false);
     }
 
     private void Update()
@@ -116,27 +116,26 @@ public class Blox : MonoBehaviour
             {
                 touchPosition = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
                 touch = true;
-                this.joystickButton.localPosition = new Vector3(0f, 0f, 0f);
-                this.joystick.transform.position = Input.mousePosition;
-                this.joystick.SetActive(true);
+                joystickButton.localPosition = new Vector3(0f, 0f, 0f);
+                joystick.transform.position = Input.mousePosition;
+                joystick.SetActive(true);
             }
 
             if (touch)
             {
                 Vector2 position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
                 float distance = Vector2.Distance(touchPosition, position);
-                Vector3 direction = Vector3.ClampMagnitude((Vector3)(position - touchPosition), 35f);
-                this.joystickButton.localPosition = direction;
+                Vector3 direction = Vector3.ClampMagnitude(position - touchPosition, 35f);
+                joystickButton.localPosition = direction;
                 // A drag under 25 pixels gives no direction, and the joystick knob is clamped to a
                 // 35 pixel radius.
                 if (distance > 25f)
                 {
-                    Slide slideDirection = this.slideDirection(direction);
-                    slide = slideDirection;
+                    slide = slideDirection(direction);
                 }
                 else
                 {
-                    this.slide = Slide.None;
+                    slide = Slide.None;
                 }
             }
         }
@@ -147,7 +146,7 @@ public class Blox : MonoBehaviour
         {
             if (!stage.paused)
             {
-                this.updateCamera();
+                updateCamera();
             }
             return;
         }
@@ -497,7 +496,7 @@ public class Blox : MonoBehaviour
             }
         }
 
-        this.updateCamera();
+        updateCamera();
     }
 
     private void updateCamera()
