@@ -95,8 +95,7 @@ public class Stage : MonoBehaviour {
         //hide glowing pads
         foreach(KeyValuePair<IntVector2, int> e in map.grid) {
             // Empty cells get no object, so cubes has no key for them.
-            if (e.Value == BloxType.Empty) {
-            } else {
+            if (e.Value != BloxType.Empty) {
                 addBlox(e.Key, e.Value);
             }
         }
@@ -247,31 +246,31 @@ public class Stage : MonoBehaviour {
 
     public void addBlox(IntVector2 xy, int t) {
         // Any type code not listed below falls back to a ground pad at height -0.5.
-        GameObject blox = brain.GroundPad;
+        GameObject prefab = brain.GroundPad;
         float height = -0.5f;
         if (t == BloxType.StartPad) {
-            blox = brain.StartPad;
+            prefab = brain.StartPad;
         } else if (t == BloxType.EndPad) {
-            blox = brain.EndPad;
+            prefab = brain.EndPad;
         } else if (t == BloxType.GlassPad) {
-            blox = brain.GlassPad;
+            prefab = brain.GlassPad;
             height = -0.25f;
         } else if (t == BloxType.BridgeButton) {
-            blox = brain.BridgeButton;
+            prefab = brain.BridgeButton;
         } else if (t == BloxType.BridgePad) {
-            blox = brain.BridgePad;
+            prefab = brain.BridgePad;
             height = -0.25f;
         } else if (t == BloxType.MoverButton) {
-            blox = brain.MoverButton;
+            prefab = brain.MoverButton;
         } else if (t == BloxType.MoverPad) {
-            blox = brain.MoverPad;
+            prefab = brain.MoverPad;
         } else if (t == BloxType.TeleportButton) {
-            blox = brain.TeleportButton;
+            prefab = brain.TeleportButton;
         } else if (t == BloxType.TeleportPad) {
-            blox = brain.TeleportPad;
+            prefab = brain.TeleportPad;
         }
 
-        GameObject cube = PoolManager.Pools["Stage"].Spawn(blox.transform).gameObject;
+        GameObject cube = PoolManager.Pools["Stage"].Spawn(prefab.transform).gameObject;
         // Cells are 1.05 apart, so 0.05 of gap shows between tiles; map y runs along -z, so cell
         // (2,3) sits at (2.1, h, -3.15).
         cube.transform.position = new Vector3(xy.x * 1.05f, height, -xy.y * 1.05f);
